@@ -17,13 +17,15 @@ public static class Program
     }
 
     // As the loader: creates the plugin and calls its Awake. As the game: one local player in water
-    // at height 0, with the ground that far below.
+    // at height 0, on its own layer, with the ground that far below.
     public static Player Carregar(float nivel, float fundo)
     {
         typeof(Plugin).GetMethod("Awake", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new Plugin(), null);
         Physics.groundHeights.Clear();
         Physics.groundHeights.Add(-fundo);
-        Player.m_localPlayer = new Player { m_swimming = true };
+        Player.m_localPlayer = new Player { m_swimming = true, gameObject = { layer = 9 } };
+        Physics.bodies.Clear();
+        Physics.bodies.Add(Player.m_localPlayer);
         Player.m_localPlayer.m_skillLevels[Skills.SkillType.Swim] = nivel;
         return Player.m_localPlayer;
     }

@@ -147,7 +147,7 @@ namespace NadoFundo
             {
                 Vector3 pos = __instance.transform.position;
                 float alvo = superficie - Profundidade;
-                float chao = Chao(pos, superficie);
+                float chao = Chao(pos, superficie, __instance.gameObject.layer);
                 if (alvo < chao)
                 {
                     alvo = chao;
@@ -188,12 +188,13 @@ namespace NadoFundo
         }
 
         // Fundo embaixo do ponto, procurado a partir da superficie.
-        private static float Chao(Vector3 pos, float agua)
+        // A camada do jogador fica fora do raio, para nao achar o proprio corpo.
+        private static float Chao(Vector3 pos, float agua, int camada)
         {
             RaycastHit hit;
             Vector3 origem = new Vector3(pos.x, agua - 0.3f, pos.z);
             // The 0.7 keeps the player above the hit point instead of inside the ground.
-            if (Physics.Raycast(origem, Vector3.down, out hit, 120f)) return hit.point.y + 0.7f;
+            if (Physics.Raycast(origem, Vector3.down, out hit, 120f, Physics.DefaultRaycastLayers & ~(1 << camada))) return hit.point.y + 0.7f;
             return agua - 60f;
         }
 

@@ -2,6 +2,7 @@
 // needs to drive it. Not the engine: there is no scene, no rendering and no physics step.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -52,9 +53,15 @@ namespace UnityEngine
         public Vector3 position;
     }
 
+    public class GameObject
+    {
+        public int layer;
+    }
+
     public class MonoBehaviour
     {
         public Transform transform = new Transform();
+        public GameObject gameObject = new GameObject();
     }
 
     public class Rigidbody
@@ -69,22 +76,20 @@ namespace UnityEngine
 
     public static class Physics
     {
-        // The ground the host has placed: level planes at these heights.
+        public const int DefaultRaycastLayers = ~(1 << 2);
+        // The ground the host has placed: level planes at these heights, on layer 0.
         public static List<float> groundHeights = new List<float>();
+        // The bodies it has placed: a ray meets each only on its top, 1.8 above its position and 0.5 around it.
+        public static List<MonoBehaviour> bodies = new List<MonoBehaviour>();
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance)
+        // Rays go straight down, as the plugin casts them: the hit is on the highest top below the origin.
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance, int layerMask = DefaultRaycastLayers)
         {
-            hit = new RaycastHit();
-            float nearest = float.MaxValue;
-            foreach (float height in groundHeights)
-            {
-                float t = direction.y == 0f ? -1f : (height - origin.y) / direction.y;
-                float distance = t * direction.magnitude;
-                if (t < 0f || distance > maxDistance || distance >= nearest) continue;
-                nearest = distance;
-                hit.point = origin + direction * t;
-            }
-            return nearest != float.MaxValue;
+            var tops = groundHeights.Where(h => (layerMask & 1) != 0).Concat(bodies
+                .Where(b => (layerMask & 1 << b.gameObject.layer) != 0 && Math.Abs(b.transform.position.x - origin.x) <= 0.5f && Math.Abs(b.transform.position.z - origin.z) <= 0.5f)
+                .Select(b => b.transform.position.y + 1.8f)).Where(h => h <= origin.y && origin.y - h <= maxDistance);
+            hit = new RaycastHit { point = new Vector3(origin.x, tops.DefaultIfEmpty().Max(), origin.z) };
+            return tops.Any();
         }
     }
 }
