@@ -230,7 +230,7 @@ namespace NadoFundo
             float clareza = Plugin.Brilho.Value;
             if (clareza < 0.05f) clareza = 0.05f;
             Escrever("fog", true);
-            Escrever("fogMode", 2);
+            Escrever("fogMode", FogMode.Exponential);
             Escrever("fogDensity", Plugin.Nevoa.Value);
             Escrever("fogColor", new Color(0.04f * clareza, 0.16f * clareza, 0.28f * clareza, 1f));
         }
@@ -271,8 +271,8 @@ namespace NadoFundo
         private static int LerInt(string nome)
         {
             object valor = Ler(nome);
-            // A missing property falls back to 2, the same mode that AplicarNevoa writes.
-            return valor == null ? 2 : System.Convert.ToInt32(valor);
+            // A missing property falls back to the mode that AplicarNevoa writes.
+            return valor == null ? (int)FogMode.Exponential : System.Convert.ToInt32(valor);
         }
 
         private static float LerFloat(string nome)
